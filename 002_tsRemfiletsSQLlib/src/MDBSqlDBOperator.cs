@@ -1,0 +1,415 @@
+using System;
+using System.Text;
+using System.Data;
+using System.Data.OleDb;
+using System.Globalization;
+using Microsoft.VisualBasic;
+namespace tsRemfile.tsSQLlib
+{
+    class MDBSqlDBOperator:MY_DBOperator
+    {
+         private OleDbConnection conn;
+
+        private OleDbDataAdapter DAdapter;
+
+        private DataSet Ds1;
+
+        private OleDbDataReader DReader;
+
+        private OleDbTransaction trans;
+
+        private bool inTransaction = false;
+
+	    private string tableName="bill";
+
+	    private string SqlStr="";
+
+	    private string columnToSortBy="";
+
+	    private string OrderByID_str="";
+
+	    private int TotalCount_new=0;
+        private OleDbCommand command;
+        private DataColumnCollection columnsValue;
+        private string commaSeparatedListOfColumnNamesValue=null;
+        private OleDbDataAdapter adapter = new OleDbDataAdapter();
+        public MDBSqlDBOperator(String strConnection)
+        {
+            conn = new OleDbConnection(strConnection);
+
+            DAdapter = new OleDbDataAdapter();
+
+            Ds1 = new DataSet();
+        }
+
+        public override IDataAdapter DataAdapter
+        {
+            get { return DAdapter; }
+        }
+
+        public override IDbConnection Connection
+        {
+            get
+            {
+                return conn;
+            }
+        }
+
+        public override void Open()
+        {
+            if (this.conn.State != ConnectionState.Open)
+            {
+                this.conn.Open();
+            }
+        }
+
+        public override void Close()
+        {
+            if (this.conn.State != ConnectionState.Closed)
+            {
+                this.conn.Close();
+            }
+        }
+
+        public override void BeginTrans()
+        {
+            this.trans = this.conn.BeginTransaction();
+
+            this.inTransaction = true;
+        }
+
+        public override void CommitTrans()
+        {
+            this.trans.Commit();
+
+            this.inTransaction = false;
+        }
+
+        public override void RollbackTrans()
+        {
+            this.trans.Rollback();
+
+            this.inTransaction = false;
+        }
+
+        public override void exeSql(string strSql)
+        {
+            OleDbCommand mycom = new OleDbCommand();
+
+            mycom.Connection = this.conn;
+
+            if (inTransaction)
+            {
+                mycom.Transaction = this.trans;
+            }
+
+            mycom.CommandText = strSql;
+
+            mycom.ExecuteNonQuery();
+        }
+
+        public override DataSet exeSqlForDataTable(string QueryString, string srcTable)
+        {
+            OleDbCommand sqlCommand = new OleDbCommand();
+
+            sqlCommand.Connection = this.conn;
+
+            if (inTransaction)
+            {
+                sqlCommand.Transaction = this.trans;
+            }
+
+            sqlCommand.CommandText = QueryString;
+
+            DAdapter.SelectCommand = sqlCommand;
+
+            OleDbCommandBuilder myBuilder = new OleDbCommandBuilder(DAdapter);
+
+            myBuilder.QuotePrefix = "[";
+            myBuilder.QuoteSuffix = "]";
+
+            Ds1.Locale = CultureInfo.InvariantCulture;
+
+            Ds1.Clear();
+
+            this.DAdapter.Fill(Ds1);
+
+            return Ds1;
+        }
+
+        public override DataSet exeSqlForDataSet(string QueryString, string srcTable)
+        {
+            OleDbCommand sqlCommand = new OleDbCommand();
+
+            sqlCommand.Connection = this.conn;
+
+            if (inTransaction)
+            {
+                sqlCommand.Transaction = this.trans;
+            }
+
+            DataSet pDs = new DataSet();
+
+            OleDbDataAdapter pDAdapter = new OleDbDataAdapter();
+
+            sqlCommand.CommandText = QueryString;
+
+            pDAdapter.SelectCommand = sqlCommand;
+
+            pDAdapter.Fill(pDs, srcTable);
+
+            return pDs;
+        }
+
+        public override IDataReader exeSqlDataReader(string QueryString)
+        {
+            OleDbCommand sqlCommand = new OleDbCommand();
+
+            sqlCommand.Connection = this.conn;
+
+            if (inTransaction)
+            {
+                sqlCommand.Transaction = this.trans;
+            }
+
+            sqlCommand.CommandText = QueryString;
+
+            return sqlCommand.ExecuteReader();
+        }
+
+        public override long RowCount(string SqlStr)
+        {
+            OleDbCommand conn_p = new OleDbCommand();
+
+            long Backint = 0;
+
+            conn_p.Connection = this.conn;
+
+            conn_p.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
+
+            Backint = Convert.ToInt64(conn_p.ExecuteScalar());
+
+            return Backint;
+        }
+
+
+        public override long Get_Count_timeStr(String SqlStr)
+        {
+            OleDbCommand conn_p = new OleDbCommand();
+
+            conn_p.Connection = this.conn;
+
+            conn_p.CommandText = SqlStr;
+
+            long tsIDc = Convert.ToInt64((Information.IsDBNull(conn_p.ExecuteScalar()) ? 0 : conn_p.ExecuteScalar()));
+
+            return tsIDc;
+        }
+
+        public override void Create_Command()
+        {
+            command = this.conn.CreateCommand();
+        }
+
+        public override void forSql(string SqlStr1)
+        {
+            if (SqlStr1.Trim().Length > 0)
+                this.SqlStr = SqlStr1; //都有查询条件
+            else
+                this.SqlStr = "";  //都没有查询条件
+        }
+
+        public override void OrderBy_Name(string OrderBy_NameStr)
+        {
+            this.OrderByID_str = OrderBy_NameStr;
+        }
+
+        public override void TotalCount1(int TotalCount)
+        {
+            this.TotalCount_new = TotalCount;
+        }
+
+        public override DataColumnCollection Columns
+        {
+            get
+            {
+                if (columnsValue != null)
+                    return columnsValue;
+                else
+                {
+                    command.CommandText = "SELECT * FROM " + tableName;
+                    OleDbDataAdapter adapter = new OleDbDataAdapter();
+                    adapter.SelectCommand = command;
+                    DataTable table = new DataTable();
+                    table.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                    adapter.FillSchema(table, SchemaType.Source);
+                    this.columnsValue = table.Columns;
+                    return columnsValue;
+                }
+            }
+        }
+        private string CommaSeparatedListOfColumnNames
+        {
+            get
+            {
+                if (commaSeparatedListOfColumnNamesValue != null)
+                    return commaSeparatedListOfColumnNamesValue;
+                else
+                {
+                    StringBuilder sb = new StringBuilder();
+                    bool first = true;
+                    foreach (DataColumn column in Columns)
+                    {
+                        if (first == false) sb.Append(", ");
+                        sb.Append(column.ColumnName);
+                        first = false;
+                    }
+
+                    this.commaSeparatedListOfColumnNamesValue = sb.ToString();
+                    return commaSeparatedListOfColumnNamesValue;
+                }
+            }
+        }
+
+        public override DataTable SupplyPageOfData(int lowerPageBoundary, int rowsPerPage)
+        {
+            string Sql_Order_ASC, Sql_Order_DESC, Sql_Order;
+
+            long temp_int; //标记变量
+
+            int PageIndex;
+
+            int PageSize = rowsPerPage;
+
+
+
+            string SqlStr_Where = "";
+
+            string SqlStr_Where2 = "";
+
+
+
+            DataTable tblPage;
+
+            string Sql;
+
+            Sql = ""; //最终查询的SQL语句 包含排序
+
+            Sql_Order_ASC = "";  //正序
+
+            Sql_Order_DESC = "";  //逆序
+
+            Sql_Order = "";
+
+
+
+            int SelectIndex = 1;
+
+
+
+            PageSize = rowsPerPage;
+
+            PageIndex = (int)Math.Round((double)lowerPageBoundary / PageSize + 1);
+
+            int MaxRows = TotalCount_new;
+
+
+
+
+            if (OrderByID_str.Length == 0)
+            {
+                Sql_Order_ASC = "Order By ts_id ASC"; //正序排序语句
+
+                Sql_Order_DESC = "Order By ts_id DESC"; //逆序排序语句
+
+                Sql_Order = "Order By ts_id ASC";  //排序sql语句
+            }
+            else
+            {
+                Sql_Order = "Order By " + OrderByID_str;//左翻sql语句,包含了排序
+
+                Sql_Order_ASC = "Order By " + OrderByID_str.Replace("DESC", "ASC");//左翻排序语句
+
+                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "DESC");//右翻排序语句
+            }
+
+
+
+            //'SqlStr是合并后的查询字符串
+            if (SqlStr.Trim().Length > 0)
+            {
+                SqlStr_Where = "where " + SqlStr;//包含本来字符串 查询
+                SqlStr_Where2 = "Where " + SqlStr + " and ";//包含本来字符串 查询
+            }
+            else
+            {
+                SqlStr_Where = "";
+                SqlStr_Where2 = "Where";
+            }
+
+
+
+            //如果是第一页就很简单了
+
+            if (PageIndex == 1)
+            {
+
+                Sql = "select * from (select top " + PageSize + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order + " ) as tmp " + Sql_Order;
+
+            }
+            else
+            {
+
+                //'如果是最后页面
+
+                if (PageIndex >= (double)MaxRows / PageSize)
+                {
+
+                    temp_int = Math.Abs(PageSize * PageIndex - MaxRows - PageSize); //取相反数
+
+                    if (temp_int == 0) temp_int = 1;
+
+                    Sql = "select top " + PageSize + " * from (select top " + temp_int + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + ") as tmp " + Sql_Order_ASC;
+                }
+
+                else
+                {
+
+                    //'如果是中间页面―――指标判断――使用的表 - 开始
+
+                    int SelectPage = (int)Math.Round(Convert.ToDouble(MaxRows) / Convert.ToDouble(PageSize) / (double)2);
+
+                    if (OrderByID_str.Length == 0)
+                    {
+                        if (PageIndex <= (int)SelectPage)
+                        {
+                            Sql = "select top " + PageSize + " * from " + tableName + " " + SqlStr_Where2 + " ts_id >(select max(ts_id) from (select top " + (PageSize * (PageIndex - 1)) + " ts_id from " + tableName + " " + SqlStr_Where + " " + Sql_Order + ") as tmp ) " + Sql_Order + "";
+                        }
+                        else
+                        {
+                            Sql = "select top " + PageSize + " * from (select top " + PageSize + " * from " + tableName + " " + SqlStr_Where2 + " ts_id <(select Min(ts_id) from (select top " + (MaxRows - (PageSize * PageIndex)) + " ts_id from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + ") as tmp) " + Sql_Order_DESC + ") AS TMP " + Sql_Order_ASC;
+                        }
+                    }
+                    else
+                    {
+                        if (PageIndex <= (int)SelectPage)
+                        {
+                            Sql = "select top " + PageSize + " * from (select top " + PageSize + " * from (select top " + (PageSize * PageIndex) + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_ASC + ") as tmp " + Sql_Order_DESC + ") as tmp " + Sql_Order_ASC;
+                        }
+                        else
+                        {
+                            Sql = "select top " + PageSize + " * from (select top " + PageSize + " * from (select top " + (MaxRows - ((PageSize * PageIndex) - PageSize)) + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + ") as tmp " + Sql_Order_ASC + ") as tmp " + Sql_Order_ASC;
+                        }
+                    }
+                }
+            }
+
+            command.CommandText = Sql;
+            adapter.SelectCommand = command;
+            tblPage = new DataTable();
+            tblPage.Locale = System.Globalization.CultureInfo.InvariantCulture;
+            adapter.Fill(tblPage);
+            return tblPage;
+        }
+    }
+}
