@@ -6,7 +6,7 @@ using System.Globalization;
 using Microsoft.VisualBasic;
 namespace tsRemfile.tsSQLlib
 {
-    class MDBSqlDBOperator:MY_DBOperator
+    public class MDBSqlDBOperator:MY_DBOperator
     {
          private OleDbConnection conn;
 

@@ -7,7 +7,7 @@ using Microsoft.VisualBasic;
 
 namespace tsRemfile.tsSQLlib
 {
-    class MsSqlDBOperator:MY_DBOperator
+    public class MsSqlDBOperator:MY_DBOperator
     {
         private SqlConnection conn;
 

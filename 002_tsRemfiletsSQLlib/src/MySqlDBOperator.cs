@@ -7,7 +7,7 @@ using Microsoft.VisualBasic;
 
 namespace tsRemfile.tsSQLlib
 {
-    class MySqlDBOperator: MY_DBOperator
+    public class MySqlDBOperator: MY_DBOperator
     {
          private MySqlConnection conn;
 
