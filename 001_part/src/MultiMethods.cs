@@ -15,7 +15,6 @@ namespace MultiMethods {
 
   public static class Activator {
     const string ModuleName = "MultiMethods.Generated";
-    static readonly List<Type> generated = new List<Type> ();
     static readonly Dictionary<Type, Type> loaded = new Dictionary<Type, Type> ();
 
     public static object CreateInstance (Type type) {
@@ -24,14 +23,13 @@ namespace MultiMethods {
         Build (new[] { type }).Save (stream);
         derived = Assembly.Load (stream.ToArray ()).GetType (DerivedName (type));
         loaded[type] = derived;
-        generated.Add (type);
       }
       return System.Activator.CreateInstance (derived);
     }
 
     // Writes every type generated so far into MultiMethods.Generated.dll in the working directory.
     public static void SaveModule () {
-      Build (generated).Save (ModuleName + ".dll");
+      Build (loaded.Keys).Save (ModuleName + ".dll");
     }
 
     // Called by the generated overrides: the most specific method named name that accepts args,
