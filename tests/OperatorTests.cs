@@ -60,6 +60,8 @@ public abstract class OperatorTests : IDisposable
         db.CommitTrans();
         db.BeginTrans();
         db.exeSql("delete from bill where ts_id = 2");
+        Assert.Equal(Rows - 2, db.RowCount("bill"));
+        Assert.Equal(Rows - 2, db.Get_Count_timeStr("select count(*) from bill"));
         db.RollbackTrans();
 
         Assert.Equal(0, db.RowCount("bill where ts_id = 1"));
@@ -88,6 +90,16 @@ public abstract class OperatorTests : IDisposable
         Assert.Equal(1, db.RowCount("bill where ts_id = 1 and name = 'edited'"));
         Assert.Equal(0, db.RowCount("bill where ts_id = 2"));
         Assert.Equal(1, db.RowCount("bill where ts_id = 26 and name = 'added'"));
+    }
+
+    [Fact]
+    public void ExeSqlForDataTableKeepsEachResultApart()
+    {
+        DataSet first = db.exeSqlForDataTable("select ts_id from bill", "bill");
+        DataSet second = db.exeSqlForDataTable("select name from bill where ts_id = 1", "bill");
+
+        Assert.Equal(Rows, first.Tables[0].Rows.Count);
+        Assert.Equal(new[] { "name" }, second.Tables[0].Columns.Cast<DataColumn>().Select(column => column.ColumnName));
     }
 
     [Fact]
@@ -131,11 +143,14 @@ public abstract class OperatorTests : IDisposable
     [InlineData("amount > 0", "")]
     [InlineData("", "name ASC")]
     [InlineData("amount > 0", "name ASC")]
+    [InlineData("", "name DESC")]
     public void SupplyPageOfDataReturnsEachPage(string filter, string order)
     {
         const int rowsPerPage = 3;
         int[] expected = Enumerable.Range(1, Rows).Where(id => filter == "" || id % 4 > 0)
             .OrderBy(id => order == "" ? id.ToString("D2") : Name(id), StringComparer.Ordinal).ToArray();
+        if (order.EndsWith("DESC"))
+            Array.Reverse(expected);
         db.Create_Command();
         db.TotalCount1((int)db.RowCount(filter == "" ? "bill" : "bill where " + filter));
         db.forSql(filter);

@@ -128,9 +128,9 @@ namespace tsRemfile.tsSQLlib
             myBuilder.QuotePrefix = "[";
             myBuilder.QuoteSuffix = "]";
 
-            Ds1.Locale = CultureInfo.InvariantCulture;
+            Ds1 = new DataSet();
 
-            Ds1.Clear();
+            Ds1.Locale = CultureInfo.InvariantCulture;
 
             this.DAdapter.Fill(Ds1);
 
@@ -185,6 +185,11 @@ namespace tsRemfile.tsSQLlib
 
             conn_p.Connection = this.conn;
 
+            if (inTransaction)
+            {
+                conn_p.Transaction = this.trans;
+            }
+
             conn_p.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
 
             Backint = Convert.ToInt64(conn_p.ExecuteScalar());
@@ -198,6 +203,11 @@ namespace tsRemfile.tsSQLlib
             OleDbCommand conn_p = new OleDbCommand();
 
             conn_p.Connection = this.conn;
+
+            if (inTransaction)
+            {
+                conn_p.Transaction = this.trans;
+            }
 
             conn_p.CommandText = SqlStr;
 
@@ -328,9 +338,9 @@ namespace tsRemfile.tsSQLlib
             {
                 Sql_Order = "Order By " + OrderByID_str;//左翻sql语句,包含了排序
 
-                Sql_Order_ASC = "Order By " + OrderByID_str.Replace("DESC", "ASC");//左翻排序语句
+                Sql_Order_ASC = "Order By " + OrderByID_str;//左翻排序语句
 
-                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "DESC");//右翻排序语句
+                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "\0").Replace("DESC", "ASC").Replace("\0", "DESC");//右翻排序语句
             }
 
 

@@ -127,9 +127,9 @@ namespace tsRemfile.tsSQLlib
 
             SqlCommandBuilder myBuilder = new SqlCommandBuilder(DAdapter);
 
-            Ds1.Locale = CultureInfo.InvariantCulture;
+            Ds1 = new DataSet();
 
-            Ds1.Clear();
+            Ds1.Locale = CultureInfo.InvariantCulture;
 
             this.DAdapter.Fill(Ds1);
 
@@ -188,6 +188,11 @@ namespace tsRemfile.tsSQLlib
 
             conn_p.Connection = this.conn;
 
+            if (inTransaction)
+            {
+                conn_p.Transaction = this.trans;
+            }
+
             conn_p.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
 
             Backint = Convert.ToInt64(conn_p.ExecuteScalar());
@@ -201,6 +206,11 @@ namespace tsRemfile.tsSQLlib
             SqlCommand conn_p = new SqlCommand();
 
             conn_p.Connection = this.conn;
+
+            if (inTransaction)
+            {
+                conn_p.Transaction = this.trans;
+            }
 
             conn_p.CommandText = SqlStr;
 
@@ -329,9 +339,9 @@ namespace tsRemfile.tsSQLlib
             {
                 Sql_Order = "Order By " + OrderByID_str;//左翻sql语句,包含了排序
 
-                Sql_Order_ASC = "Order By " + OrderByID_str.Replace("DESC", "ASC");//左翻排序语句
+                Sql_Order_ASC = "Order By " + OrderByID_str;//左翻排序语句
 
-                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "DESC");//右翻排序语句
+                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "\0").Replace("DESC", "ASC").Replace("\0", "DESC");//右翻排序语句
             }
 
 

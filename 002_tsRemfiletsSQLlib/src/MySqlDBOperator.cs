@@ -126,9 +126,9 @@ namespace tsRemfile.tsSQLlib
 
             MySqlCommandBuilder myBuilder = new MySqlCommandBuilder(DAdapter);
 
-            Ds1.Locale = CultureInfo.InvariantCulture;
+            Ds1 = new DataSet();
 
-            Ds1.Clear();
+            Ds1.Locale = CultureInfo.InvariantCulture;
 
             this.DAdapter.Fill(Ds1);
 
@@ -323,9 +323,9 @@ namespace tsRemfile.tsSQLlib
             {
                 Sql_Order = "Order By " + OrderByID_str;//左翻sql语句,包含了排序
 
-                Sql_Order_ASC = "Order By " + OrderByID_str.Replace("DESC", "ASC");//左翻排序语句
+                Sql_Order_ASC = "Order By " + OrderByID_str;//左翻排序语句
 
-                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "DESC");//右翻排序语句
+                Sql_Order_DESC = "Order By " + OrderByID_str.Replace("ASC", "\0").Replace("DESC", "ASC").Replace("\0", "DESC");//右翻排序语句
             }
 
 
