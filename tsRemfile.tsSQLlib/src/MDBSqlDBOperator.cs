@@ -179,41 +179,35 @@ namespace tsRemfile.tsSQLlib
 
         public override long RowCount(string SqlStr)
         {
-            OleDbCommand conn_p = new OleDbCommand();
+            OleDbCommand countCommand = new OleDbCommand();
 
-            long Backint = 0;
-
-            conn_p.Connection = this.conn;
+            countCommand.Connection = this.conn;
 
             if (inTransaction)
             {
-                conn_p.Transaction = this.trans;
+                countCommand.Transaction = this.trans;
             }
 
-            conn_p.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
+            countCommand.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
 
-            Backint = Convert.ToInt64(conn_p.ExecuteScalar());
-
-            return Backint;
+            return Convert.ToInt64(countCommand.ExecuteScalar());
         }
 
 
         public override long Get_Count_timeStr(String SqlStr)
         {
-            OleDbCommand conn_p = new OleDbCommand();
+            OleDbCommand countCommand = new OleDbCommand();
 
-            conn_p.Connection = this.conn;
+            countCommand.Connection = this.conn;
 
             if (inTransaction)
             {
-                conn_p.Transaction = this.trans;
+                countCommand.Transaction = this.trans;
             }
 
-            conn_p.CommandText = SqlStr;
+            countCommand.CommandText = SqlStr;
 
-            long tsIDc = Convert.ToInt64((Information.IsDBNull(conn_p.ExecuteScalar()) ? 0 : conn_p.ExecuteScalar()));
-
-            return tsIDc;
+            return Convert.ToInt64(Information.IsDBNull(countCommand.ExecuteScalar()) ? 0 : countCommand.ExecuteScalar());
         }
 
         public override void Create_Command()

@@ -177,31 +177,25 @@ namespace tsRemfile.tsSQLlib
 
         public override long RowCount(string SqlStr)
         {
-            MySqlCommand conn_p = new MySqlCommand();
+            MySqlCommand countCommand = new MySqlCommand();
 
-            long Backint = 0;
+            countCommand.Connection = this.conn;
 
-            conn_p.Connection = this.conn;
+            countCommand.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
 
-            conn_p.CommandText = "SELECT COUNT(*) FROM " + SqlStr;
-
-            Backint = Convert.ToInt64(conn_p.ExecuteScalar());
-
-            return Backint;
+            return Convert.ToInt64(countCommand.ExecuteScalar());
         }
 
 
         public override long Get_Count_timeStr(String SqlStr)
         {
-            MySqlCommand conn_p = new MySqlCommand();
+            MySqlCommand countCommand = new MySqlCommand();
 
-            conn_p.Connection = this.conn;
+            countCommand.Connection = this.conn;
 
-            conn_p.CommandText = SqlStr;
+            countCommand.CommandText = SqlStr;
 
-            long tsIDc = Convert.ToInt64((Information.IsDBNull(conn_p.ExecuteScalar()) ? 0 : conn_p.ExecuteScalar()));
-
-            return tsIDc;
+            return Convert.ToInt64(Information.IsDBNull(countCommand.ExecuteScalar()) ? 0 : countCommand.ExecuteScalar());
         }
 
         public override void Create_Command()
