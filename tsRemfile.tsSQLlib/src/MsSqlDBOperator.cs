@@ -282,7 +282,7 @@ namespace tsRemfile.tsSQLlib
         {
             string Sql_Order_ASC, Sql_Order_DESC, Sql_Order;
 
-            long temp_int; //标记变量
+            long rowsFromEnd; //标记变量
 
             int PageIndex;
 
@@ -305,10 +305,6 @@ namespace tsRemfile.tsSQLlib
             Sql_Order_DESC = "";  //逆序
 
             Sql_Order = "";
-
-
-
-            int SelectIndex = 1;
 
 
 
@@ -370,11 +366,11 @@ namespace tsRemfile.tsSQLlib
                 if (PageIndex >= (double)MaxRows / PageSize)
                 {
 
-                    temp_int = Math.Abs(PageSize * PageIndex - MaxRows - PageSize); //取相反数
+                    rowsFromEnd = Math.Abs(PageSize * PageIndex - MaxRows - PageSize); //取相反数
 
-                    if (temp_int == 0) temp_int = 1;
+                    if (rowsFromEnd == 0) rowsFromEnd = 1;
 
-                    Sql = "select top " + PageSize + " * from (select top " + temp_int + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + ") as tmp " + Sql_Order_ASC;
+                    Sql = "select top " + PageSize + " * from (select top " + rowsFromEnd + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + ") as tmp " + Sql_Order_ASC;
                 }
 
                 else
@@ -382,11 +378,11 @@ namespace tsRemfile.tsSQLlib
 
                     //'如果是中间页面―――指标判断――使用的表 - 开始
 
-                    int SelectPage = (int)Math.Round(Convert.ToDouble(MaxRows) / Convert.ToDouble(PageSize) / (double)2);
+                    int SelectPage = (int)Math.Round(Convert.ToDouble(MaxRows) / Convert.ToDouble(PageSize) / 2);
 
                     if (OrderByID_str.Length == 0)
                     {
-                        if (PageIndex <= (int)SelectPage)
+                        if (PageIndex <= SelectPage)
                         {
                             Sql = "select top " + PageSize + " * from " + tableName + " " + SqlStr_Where2 + " ts_id >(select max(ts_id) from (select top " + (PageSize * (PageIndex - 1)) + " ts_id from " + tableName + " " + SqlStr_Where + " " + Sql_Order + ") as tmp ) " + Sql_Order + "";
                         }
@@ -397,7 +393,7 @@ namespace tsRemfile.tsSQLlib
                     }
                     else
                     {
-                        if (PageIndex <= (int)SelectPage)
+                        if (PageIndex <= SelectPage)
                         {
                             Sql = "select top " + PageSize + " * from (select top " + PageSize + " * from (select top " + (PageSize * PageIndex) + " * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_ASC + ") as tmp " + Sql_Order_DESC + ") as tmp " + Sql_Order_ASC;
                         }

@@ -266,7 +266,7 @@ namespace tsRemfile.tsSQLlib
         {
             string Sql_Order_ASC, Sql_Order_DESC, Sql_Order;
 
-            long temp_int; //标记变量
+            long rowsFromEnd; //标记变量
 
             int PageIndex;
 
@@ -289,10 +289,6 @@ namespace tsRemfile.tsSQLlib
             Sql_Order_DESC = "";  //逆序
 
             Sql_Order = "";
-
-
-
-            int SelectIndex = 1;
 
 
 
@@ -354,11 +350,11 @@ namespace tsRemfile.tsSQLlib
                 if (PageIndex >= (double)MaxRows / PageSize)
                 {
 
-                    temp_int = Math.Abs(PageSize * PageIndex - MaxRows - PageSize); //取相反数
+                    rowsFromEnd = Math.Abs(PageSize * PageIndex - MaxRows - PageSize); //取相反数
 
-                    if (temp_int == 0) temp_int = 1;
+                    if (rowsFromEnd == 0) rowsFromEnd = 1;
 
-                    Sql = "select * from (select * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + " LIMIT " + temp_int + ") as tmp " + Sql_Order_ASC + " LIMIT " + PageSize + "";
+                    Sql = "select * from (select * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_DESC + " LIMIT " + rowsFromEnd + ") as tmp " + Sql_Order_ASC + " LIMIT " + PageSize + "";
                 }
 
                 else
@@ -366,11 +362,11 @@ namespace tsRemfile.tsSQLlib
 
                     //'如果是中间页面―――指标判断――使用的表 - 开始
 
-                    int SelectPage = (int)Math.Round(Convert.ToDouble(MaxRows) / Convert.ToDouble(PageSize) / (double)2);
+                    int SelectPage = (int)Math.Round(Convert.ToDouble(MaxRows) / Convert.ToDouble(PageSize) / 2);
 
                     if (OrderByID_str.Length == 0)
                     {
-                        if (PageIndex <= (int)SelectPage)
+                        if (PageIndex <= SelectPage)
                         {
                             Sql = "select * from " + tableName + " " + SqlStr_Where2 + " ts_id >(select max(ts_id) from (select ts_id from " + tableName + " " + SqlStr_Where + " " + Sql_Order + " LIMIT " + (PageSize * (PageIndex - 1)) + ") as tmp ) " + Sql_Order + " LIMIT " + PageSize + "";
                         }
@@ -381,7 +377,7 @@ namespace tsRemfile.tsSQLlib
                     }
                     else
                     {
-                        if (PageIndex <= (int)SelectPage)
+                        if (PageIndex <= SelectPage)
                         {
                             Sql = "select * from (select * from (select * from " + tableName + " " + SqlStr_Where + " " + Sql_Order_ASC + " LIMIT " + (PageSize * PageIndex) + ") as tmp " + Sql_Order_DESC + " LIMIT " + PageSize + ") as tmp " + Sql_Order_ASC + " LIMIT " + PageSize + "";
                         }
