@@ -38,7 +38,7 @@ public class Derv : Base {
    Console.WriteLine ("Derv.foo(A, B, A)");
    return 3;
   }
-  protected int Invoke (ArgBase b, ArgOne b1, ArgTwo c) {
+  protected int Invoke (ArgBase a, ArgOne b, ArgTwo c) {
    Console.WriteLine ("Derv.foo(A, B, C)");
    return 4;
   }
@@ -46,7 +46,7 @@ public class Derv : Base {
    Console.WriteLine ("Derv.foo(C, B, A)");
    return 5;
   }
-  protected int Invoke (ArgBase c, ArgOne b, ArgThree x) {
+  protected int Invoke (ArgBase a, ArgOne b, ArgThree x) {
    Console.WriteLine ("Derv.foo(A, B, X)");
    return 6;
   }
